@@ -1,0 +1,6 @@
+namespace ProjectLegolas.XAdapter.Models;
+
+public class SerializedAccountNumberGeneratorConfig
+{
+    public int Start { get; set; } = 1000;
+}
