@@ -374,14 +374,14 @@ public readonly partial struct DeletedTransactionId : IEquatable<DeletedTransact
 
         public override DeletedTransactionId ReadAsPropertyName(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
         {
-            var val = global::System.Text.Json.JsonSerializer.Deserialize<System.Ulid>(ref reader, options);
+            var val = System.Ulid.Parse(reader.GetString()!);
             return DeserializeJson(val);
         }
 
         public override void WriteAsPropertyName(Utf8JsonWriter writer, DeletedTransactionId value,
             JsonSerializerOptions options)
         {
-            writer.WritePropertyName(global::System.Text.Json.JsonSerializer.Serialize(value.Value));
+            writer.WritePropertyName(value.Value.ToString());
         }
 
         [global::System.Diagnostics.CodeAnalysis.DoesNotReturn]

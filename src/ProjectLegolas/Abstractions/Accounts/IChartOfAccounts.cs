@@ -1,0 +1,5 @@
+namespace ProjectLegolas.Abstractions.Accounts;
+
+public interface IChartOfAccounts
+{
+}

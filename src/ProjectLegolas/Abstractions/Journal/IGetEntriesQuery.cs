@@ -1,0 +1,7 @@
+namespace ProjectLegolas.Abstractions.Journal;
+
+public interface IGetEntriesQuery
+{
+    DateTimeOffset? CreatedAtGTE { get; set; }
+    DateTimeOffset? CreatedAtLTE { get; set; }
+}

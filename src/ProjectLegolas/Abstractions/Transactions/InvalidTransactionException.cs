@@ -1,0 +1,3 @@
+namespace ProjectLegolas.Abstractions.Transactions;
+
+public class InvalidTransactionException(string message) : Exception(message);

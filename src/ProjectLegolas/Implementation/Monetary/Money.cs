@@ -1,0 +1,3 @@
+namespace ProjectLegolas.Implementation.Monetary;
+
+public record Money(string Currency, decimal Amount);

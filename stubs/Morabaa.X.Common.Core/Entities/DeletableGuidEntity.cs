@@ -1,0 +1,6 @@
+// Stand-in for Morabaa X's common library (Morabaa.X.Common.Core), which no registry serves: only the members this project calls.
+namespace Morabaa.X.Common.Core.Entities;
+
+public abstract class DeletableGuidEntity : GuidEntity
+{
+}

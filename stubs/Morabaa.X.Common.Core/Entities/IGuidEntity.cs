@@ -1,0 +1,8 @@
+// Stand-in for Morabaa X's common library (Morabaa.X.Common.Core), which no registry serves: only the members this project calls.
+namespace Morabaa.X.Common.Core.Entities;
+
+public interface IGuidEntity
+{
+    Guid Id { get; set; }
+    DateTimeOffset CreatedAt { get; set; }
+}
