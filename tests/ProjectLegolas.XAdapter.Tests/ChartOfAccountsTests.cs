@@ -110,6 +110,9 @@ public class ChartOfAccountsTests(TestDatabase database)
         Assert.Equal(["Petty Cash"], Names(new() { ExternalIds = ["ext-cash"] }));
         var serial = Reload(cash.Id).Serial;
         Assert.Equal(["Petty Cash"], Names(new() { BusinessId = _business, SerialGTE = serial, SerialLTE = serial }));
+        cash.Number = "PC-7";
+        chart.Update(cash);
+        Assert.Equal(["Petty Cash"], Names(new() { BusinessId = _business, Query = "pc-7" }));
         Assert.Empty(await chart.GetAsync(new GetAccountsQuery<AccountEntity, Account> { BusinessId = _business, CreatedAtGTE = DateTimeOffset.UtcNow.AddMinutes(1) }));
     }
 

@@ -45,7 +45,7 @@ public class GetAccountsQuery<TEntity, TModel> : BaseQuery<TEntity, Guid>, IGetA
         if (!string.IsNullOrWhiteSpace(Query))
         {
             var query = Query.Trim().ToLower();
-            queryable = queryable.Where(x => x.Name.Contains(query) || x.Number.Contains(query));
+            queryable = queryable.Where(x => x.Name.ToLower().Contains(query) || x.Number.ToLower().Contains(query));
         }
 
         return queryable.ConditionalWhere(BusinessId != null, x => x.BusinessId == BusinessId!.Value)
