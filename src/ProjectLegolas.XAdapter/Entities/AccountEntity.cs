@@ -29,10 +29,10 @@ public class AccountEntity : DeletableGuidEntity
         model.Number = Number;
         model.Note = Note;
 
-        if (model is Models.Account model2)
+        if (model is Models.Account serializedModel)
         {
-            model2.Serial = Serial;
-            return (model2 as TAccount)!;
+            serializedModel.Serial = Serial;
+            return model;
         }
 
         return model;
@@ -50,15 +50,15 @@ public class AccountEntity : DeletableGuidEntity
         CreatedAt = account.CreatedAt;
         Number = account.Number;
         Note = account.Note;
-        if (account is Models.Account model2)
+        if (account is Models.Account serializedModel)
         {
-            Serial = model2.Serial;
+            Serial = serializedModel.Serial;
         }
     }
 
     public static AccountEntity FromModel<TAccount>(TAccount model) where TAccount : class, IAccount
     {
-        var serializedModel = (model as Models.Account);
+        var serializedModel = model as Models.Account;
         return new AccountEntity()
         {
             Id = model.Id,
