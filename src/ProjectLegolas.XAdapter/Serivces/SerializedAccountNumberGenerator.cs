@@ -9,10 +9,10 @@ public class SerializedAccountNumberGenerator : IAccountNumberGenerator
     private readonly int _defaultStart;
 
     public SerializedAccountNumberGenerator(
-        IAccountRepositoryFactory accountRepository,
+        IAccountRepositoryFactory accountRepositoryFactory,
         Models.SerializedAccountNumberGeneratorConfig? config = null)
     {
-        _accountRepositoryFactory = accountRepository;
+        _accountRepositoryFactory = accountRepositoryFactory;
         _defaultStart = config?.Start ?? 1000;
     }
 
