@@ -10,23 +10,22 @@ using System.Threading;
 
 namespace ProjectLegolas.XAdapter.Journal.Data.Repositories;
 
-public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
+public class JournalEntryRepository<TJournalEntry>(DbContext dbContext)
     : IJournalEntryRepository<TJournalEntry>
     where TJournalEntry : JournalEntry {
-    protected readonly DbContext DbContext = xDbContext;
+    protected readonly DbContext DbContext = dbContext;
 
     async Task<TJournalEntry[]> IJournalEntryRepository<TJournalEntry>.GetAsync<TQuery>(TQuery query, CancellationToken ct) {
-        var xQueryable = query.Filter(DbContext.Set<TJournalEntry>().AsQueryable());
+        var queryable = query.Filter(DbContext.Set<TJournalEntry>().AsQueryable());
 
-        var xSorted = query.Sort switch {
-            var s when string.Equals(s, "-id", StringComparison.OrdinalIgnoreCase) => xQueryable.OrderByDescending(x => x.Id),
-            var s when string.Equals(s, "id", StringComparison.OrdinalIgnoreCase) => xQueryable.OrderBy(x => x.Id),
-            var s when string.Equals(s, "timestamp", StringComparison.OrdinalIgnoreCase) => xQueryable.OrderBy(x => x.Timestamp),
-            _ => xQueryable.OrderByDescending(x => x.Timestamp)
+        var sorted = query.Sort switch {
+            var s when string.Equals(s, "-id", StringComparison.OrdinalIgnoreCase) => queryable.OrderByDescending(x => x.Id),
+            var s when string.Equals(s, "id", StringComparison.OrdinalIgnoreCase) => queryable.OrderBy(x => x.Id),
+            var s when string.Equals(s, "timestamp", StringComparison.OrdinalIgnoreCase) => queryable.OrderBy(x => x.Timestamp),
+            _ => queryable.OrderByDescending(x => x.Timestamp)
         };
 
-        var xResult = await xSorted.Skip(query.Skip).Take(query.Take).ToArrayAsync(ct);
-        return xResult;
+        return await sorted.Skip(query.Skip).Take(query.Take).ToArrayAsync(ct);
     }
 
     public virtual Task AddAsync(IEnumerable<TJournalEntry> entries, CancellationToken ct = default) {
@@ -43,13 +42,12 @@ public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
         IEnumerable<TransactionId> transactionIds,
         CancellationToken ct = default
     ) {
-        var xEntries = await DbContext.Set<TJournalEntry>()
+        var entries = await DbContext.Set<TJournalEntry>()
             .Where(x => transactionIds.Contains(x.TransactionId))
             .ToArrayAsync(ct);
-        var xResult = xEntries
+        return entries
             .GroupBy(x => x.TransactionId)
             .ToDictionary(x => x.Key, x => x.ToArray());
-        return xResult;
     }
 
     public virtual async Task<int> SaveChangesAsync(CancellationToken ct = default) {
@@ -62,10 +60,9 @@ public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
         JournalEntryId idLt,
         CancellationToken ct = default
     ) {
-        var xResult = await GetSumAsync(
+        return await GetSumAsync(
             accountId, currency, x => x.Id < idLt
         );
-        return xResult;
     }
 
     public virtual async Task<Dictionary<JournalEntryType, Amount>> GetSumByTypeAfterAsync(
@@ -74,10 +71,9 @@ public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
         JournalEntryId idGt,
         CancellationToken ct = default
     ) {
-        var xResult = await GetSumAsync(
+        return await GetSumAsync(
             accountId, currency, x => x.Id > idGt
         );
-        return xResult;
     }
 
     public virtual async Task<Dictionary<JournalEntryType, Amount>> GetSumByTypeBeforeAsync(
@@ -86,10 +82,9 @@ public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
         DateTimeOffset timestamp,
         CancellationToken ct = default
     ) {
-        var xResult = await GetSumAsync(
+        return await GetSumAsync(
             accountId, currency, x => x.Timestamp < timestamp
         );
-        return xResult;
     }
 
     public virtual async Task<Dictionary<JournalEntryType, Amount>> GetSumByTypeAfterAsync(
@@ -98,10 +93,9 @@ public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
         DateTimeOffset timestamp,
         CancellationToken ct = default
     ) {
-        var xResult = await GetSumAsync(
+        return await GetSumAsync(
             accountId, currency, x => x.Timestamp > timestamp
         );
-        return xResult;
     }
 
     public virtual IQueryable<TJournalEntry> GetQueryable()
@@ -112,15 +106,14 @@ public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
         Currency currency,
         Expression<Func<TJournalEntry, bool>> predicate
     ) {
-        var xDbResult = await GetSumQueryable(accountId, currency, predicate)
+        var sums = await GetSumQueryable(accountId, currency, predicate)
             .GroupBy(x => x.Type)
             .Select(x => new {
                 Type = x.Key,
                 Amount = x.Sum(y => (decimal)y.Amount)
             })
             .ToListAsync();
-        var xResult = xDbResult.ToDictionary(x => x.Type, x => Amount.From(x.Amount));
-        return xResult;
+        return sums.ToDictionary(x => x.Type, x => Amount.From(x.Amount));
     }
 
     protected virtual IQueryable<SumDbResult> GetSumQueryable(
@@ -128,7 +121,7 @@ public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
         Currency currency,
         Expression<Func<TJournalEntry, bool>> predicate
     ) {
-        var xQueryable = DbContext
+        return DbContext
             .Set<TJournalEntry>().AsQueryable()
             .Where(predicate)
             .Where(x => x.AccountId == accountId)
@@ -137,7 +130,6 @@ public class JournalEntryRepository<TJournalEntry>(DbContext xDbContext)
                 Type = x.Type,
                 Amount = x.Money.Amount
             });
-        return xQueryable;
     }
 
     public sealed class SumDbResult {
