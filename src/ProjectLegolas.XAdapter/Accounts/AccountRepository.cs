@@ -37,21 +37,21 @@ public class AccountRepository<TAccount> : IAccountRepository<TAccount>
         }
 
         var balanceIds = t.Balances.Select(x => x.Id);
-        var qs = (await DbContext
+        var storedIds = (await DbContext
             .Set<Balance>()
             .Where(x => balanceIds.Contains(x.Id))
             .Select(x => x.Id)
             .ToArrayAsync(ct))
             .ToHashSet();
-        foreach (var id in t.Balances)
+        foreach (var balance in t.Balances)
         {
-            if (qs.Contains(id.Id))
+            if (storedIds.Contains(balance.Id))
             {
-                DbContext.Entry(id).State = EntityState.Modified;
+                DbContext.Entry(balance).State = EntityState.Modified;
             }
             else
             {
-                DbContext.Entry(id).State = EntityState.Added;
+                DbContext.Entry(balance).State = EntityState.Added;
             }
         }
     }
@@ -68,7 +68,7 @@ public class AccountRepository<TAccount> : IAccountRepository<TAccount>
 
         var balances = ts.SelectMany(x => x.Balances);
         var balanceIds = balances.Select(x => x.Id);
-        var qs = (await DbContext
+        var storedIds = (await DbContext
             .Set<Balance>()
             .Where(x => balanceIds.Contains(x.Id))
             .Select(x => x.Id)
@@ -76,7 +76,7 @@ public class AccountRepository<TAccount> : IAccountRepository<TAccount>
             .ToHashSet();
         foreach (var b in balances)
         {
-            if (qs.Contains(b.Id))
+            if (storedIds.Contains(b.Id))
             {
                 DbContext.Entry(b).State = EntityState.Modified;
             }
@@ -104,8 +104,7 @@ public class AccountRepository<TAccount> : IAccountRepository<TAccount>
         var result = new TAccount[arr.Length];
         for (var i = 0; i < arr.Length; i++)
         {
-            var t = await FindAsync(arr[i], ct) ?? throw new Exception($"Account {arr[i]} not found");
-            result[i] = t;
+            result[i] = await FindAsync(arr[i], ct) ?? throw new Exception($"Account {arr[i]} not found");
         }
 
         await FillBalancesAsync(result, ct);
@@ -188,16 +187,15 @@ public class AccountRepository<TAccount> : IAccountRepository<TAccount>
         int limit = 25,
         CancellationToken ct = default)
     {
-        var qq = DbContext.Set<JournalEntry>().Where(x => x.AccountId == accountId);
+        var entries = DbContext.Set<JournalEntry>().Where(x => x.AccountId == accountId);
         if (idGt != null)
         {
-            qq = qq.Where(x => x.Id > idGt);
+            entries = entries.Where(x => x.Id > idGt);
         }
 
-        var l = limit is > 0 and < 100 ? limit : 25;
-        return await qq
+        return await entries
             .OrderBy(x => x.Id)
-            .Take(l)
+            .Take(limit is > 0 and < 100 ? limit : 25)
             .ToArrayAsync(ct);
     }
 
@@ -232,10 +230,10 @@ public class AccountRepository<TAccount> : IAccountRepository<TAccount>
 
     protected virtual async Task FillBalancesAsync(TAccount[] accounts, CancellationToken ct = default)
     {
-        var qq = accounts.Select(x => x.Id);
+        var accountIds = accounts.Select(x => x.Id);
         var balances = await DbContext
             .Set<Balance>()
-            .Where(x => qq.Contains(x.AccountId))
+            .Where(x => accountIds.Contains(x.AccountId))
             .ToArrayAsync(ct);
         var map = balances
             .GroupBy(x => x.AccountId)
@@ -243,8 +241,7 @@ public class AccountRepository<TAccount> : IAccountRepository<TAccount>
         for (var i = 0; i < accounts.Length; i++)
         {
             map.TryGetValue(accounts[i].Id, out var v);
-            var balances0 = v ?? [];
-            accounts[i].Balances = balances0;
+            accounts[i].Balances = v ?? [];
         }
     }
 
